@@ -92,7 +92,9 @@ namespace SequoiaClientHost
 
             try
             {
+#if NETCOREAPP
                 Application.SetHighDpiMode(HighDpiMode.PerMonitorV2);
+#endif
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
 

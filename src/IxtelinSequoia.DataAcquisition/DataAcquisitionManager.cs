@@ -1,0 +1,13 @@
+namespace IxtelinSequoia.ISequoiaDataAcquisition
+{
+    public interface IDataAcquisition
+    {
+    }
+}
+
+namespace IxtelinSequoia.DataAcquisition
+{
+    public class DataAcquisitionManager : IxtelinSequoia.ISequoiaDataAcquisition.IDataAcquisition
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace IxtelinSequoia.ISequoiaSettingManager
+{
+    public interface ISettingManager
+    {
+        bool IsRunAsScreenSaver { get; set; }
+
+        bool GetIsAutoStartByHiden();
+    }
+}

@@ -1,0 +1,13 @@
+namespace IxtelinSequoia.SequoiaIModuleFactory
+{
+    public interface IModuleFactory
+    {
+    }
+}
+
+namespace IxtelinSequoia.SequoiaModuleFactory
+{
+    public class ModuleFactory : IxtelinSequoia.SequoiaIModuleFactory.IModuleFactory
+    {
+    }
+}

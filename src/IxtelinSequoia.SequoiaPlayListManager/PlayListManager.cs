@@ -1,0 +1,13 @@
+namespace IxtelinSequoia.ISequoiaPlayListManager
+{
+    public interface IPlayListManager
+    {
+    }
+}
+
+namespace IxtelinSequoia.SequoiaPlayListManager
+{
+    public class PlayListManager : IxtelinSequoia.ISequoiaPlayListManager.IPlayListManager
+    {
+    }
+}

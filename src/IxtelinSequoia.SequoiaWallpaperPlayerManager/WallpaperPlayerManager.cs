@@ -1,0 +1,13 @@
+namespace IxtelinSequoia.ISequoiaWallpaperPlayerManager
+{
+    public interface IWallpaperPlayerManager
+    {
+    }
+}
+
+namespace IxtelinSequoia.SequoiaWallpaperPlayerManager
+{
+    public class WallpaperPlayerManager : IxtelinSequoia.ISequoiaWallpaperPlayerManager.IWallpaperPlayerManager
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace IxtelinSequoia.SequoiaWebviewWindowManager
+{
+    public interface IWebviewWindowManager
+    {
+    }
+
+    public class WebviewWindowsManagerEx : IWebviewWindowManager
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace SequoiaClientHost.Models
+{
+    public class AppLogSettingModel
+    {
+        public bool DebugMode { get; set; }
+    }
+}

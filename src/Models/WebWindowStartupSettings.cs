@@ -1,0 +1,7 @@
+namespace SequoiaClientHost.Models
+{
+    public class WebWindowStartupSettings
+    {
+        public string? WebServiceDomain { get; set; }
+    }
+}
