@@ -52,7 +52,7 @@ namespace IxtelinSequoia.CrashReporter
 
             try
             {
-                string log = _logDir != null && Directory.Exists(_logDir)
+                string log = Directory.Exists(_logDir)
                     ? string.Concat(Directory.GetFiles(_logDir, "*.log").Select(File.ReadAllText))
                     : string.Empty;
                 string body = JsonSerializer.Serialize(new { type = type.ToString(), version = _version, userId = _userId, exception = ex.ToString(), log });
