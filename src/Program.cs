@@ -52,8 +52,8 @@ namespace SequoiaClientHost
         static void Main(string[] args)
         {
             _args = args;
-            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
-            AppDomain.CurrentDomain.ProcessExit += new EventHandler(CurrentDomain_ProcessExit);
+            AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
+            AppDomain.CurrentDomain.ProcessExit += CurrentDomain_ProcessExit;
 
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
 
