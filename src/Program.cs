@@ -266,7 +266,7 @@ namespace SequoiaClientHost
         #region mutex
         private static bool CreateSingleInstanceMutex()
         {
-            string mutexName = $"GalsaRio.mutex";
+            string mutexName = "GalsaRio.mutex";
 
             _singleInstanceMutex = new Mutex(true, mutexName, out var createdNew);
             if (!createdNew)
